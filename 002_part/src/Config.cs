@@ -1,0 +1,12 @@
+using System;
+
+namespace MyTools
+{
+    [Serializable]
+    public class Config
+    {
+        public Config()
+        {
+        }
+    }
+}
