@@ -10,9 +10,23 @@ using static TaleWorlds.Core.ItemObject;
 using System.Threading;
 using TaleWorlds.DotNet;
 using MyTools;
+using HarmonyLib;
 
 namespace AutoCrossbowCore
 {
+    public class SubModule : MBSubModuleBase
+    {
+        protected override void OnSubModuleLoad()
+        {
+            new Harmony(Utils.HarmonyId).PatchAll();
+        }
+
+        protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
+        {
+            Hacker.Hack(gameStarterObject as CampaignGameStarter);
+        }
+    }
+
     public class Hacker
     {
 

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AutoCrossbowCore;
+using TaleWorlds.Core;
+using TaleWorlds.Engine;
+using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AutoCrossbow.Tests
+{
+    public class AutoCrossbowTests : IDisposable
+    {
+        private class ShotRecorder : MissionLogic
+        {
+            public readonly List<string> Shooters = new List<string>();
+
+            public override void OnAgentShootMissile(Agent shooterAgent, EquipmentIndex weaponIndex, Vec3 position, Vec3 velocity, Mat3 orientation, bool hasRigidBody, int forcedMissileIndex)
+            {
+                Shooters.Add(shooterAgent.Name);
+            }
+        }
+
+        private readonly bool _onlyPlayer = Config.Instance.OnlyPlayer, _onlyPlayerTeam = Config.Instance.OnlyPlayerTeam, _consumeAmmo = Config.Instance.ConsumeAmmo;
+        private readonly string _specialCrossbow = Config.Instance.SpecialCrossbow;
+        private readonly int _interval = Config.Instance.Interval;
+
+        static AutoCrossbowTests()
+        {
+            Module.LoadSubModules();
+        }
+
+        public void Dispose()
+        {
+            Config.Instance.OnlyPlayer = _onlyPlayer;
+            Config.Instance.OnlyPlayerTeam = _onlyPlayerTeam;
+            Config.Instance.ConsumeAmmo = _consumeAmmo;
+            Config.Instance.SpecialCrossbow = _specialCrossbow;
+            Config.Instance.Interval = _interval;
+        }
+
+        // The game's part: a new campaign, then the launcher's battle, to which the mod adds its logic.
+        private static Mission OpenBattle()
+        {
+            Module.StartCampaign();
+            return Launcher.Program.OpenBattle();
+        }
+
+        private static string Shooters(Mission mission) => string.Join(",", mission.Missiles.Select(missile => missile.ShooterAgent.Name));
+
+        [Fact]
+        public void AimingCrossbowsFireOnTheirOwn()
+        {
+            Mission mission = OpenBattle();
+            ShotRecorder recorder = new ShotRecorder();
+            mission.AddMissionBehaviour(recorder);
+            mission.Tick(1f / 60f);
+
+            Mission.Missile bolt = mission.Missiles.First();
+            Assert.Same(mission.MainAgent, bolt.ShooterAgent);
+            Assert.Equal("bolt_a", bolt.Weapon.CurrentUsageItem.Item.StringId);
+            Assert.Equal(70f, bolt.Entity.Velocity.y);
+            Assert.Equal("Player,Companion,Enemy crossbowman", Shooters(mission));
+            Assert.Equal(Shooters(mission), string.Join(",", recorder.Shooters));
+        }
+
+        [Fact]
+        public void OnlyCombatMissionsWithASceneGetTheLogic()
+        {
+            Module.StartCampaign();
+            Assert.Empty(Mission.Open(Mission.MissionCombatType.NoCombat, new Scene()).MissionBehaviours);
+            Assert.Empty(Mission.Open(Mission.MissionCombatType.Combat, null).MissionBehaviours);
+            Assert.Single(Mission.Open(Mission.MissionCombatType.Combat, new Scene()).MissionBehaviours);
+        }
+
+        [Theory]
+        [InlineData(true, false, "", "Player")]
+        [InlineData(false, true, "", "Player,Companion")]
+        [InlineData(false, false, "crossbow_b", "Companion")]
+        public void SettingsChooseWhoFires(bool onlyPlayer, bool onlyPlayerTeam, string specialCrossbow, string shooters)
+        {
+            Config.Instance.OnlyPlayer = onlyPlayer;
+            Config.Instance.OnlyPlayerTeam = onlyPlayerTeam;
+            Config.Instance.SpecialCrossbow = specialCrossbow;
+            Mission mission = OpenBattle();
+            mission.Tick(1f / 60f);
+            Assert.Equal(shooters, Shooters(mission));
+        }
+
+        [Fact]
+        public void ConsumeAmmoCountsDownAndStopsAtOne()
+        {
+            Config.Instance.ConsumeAmmo = true;
+            Config.Instance.Interval = 0;
+            Mission mission = OpenBattle();
+            Agent enemy = mission.AllAgents.Single(agent => agent.Name == "Enemy crossbowman");
+            for (int tick = 0; tick < 6; tick++)
+            {
+                mission.Tick(1f / 60f);
+            }
+            Assert.Equal(1, enemy.WieldedWeapon.Ammo);
+            Assert.Equal(4, mission.Missiles.Count(missile => missile.ShooterAgent == enemy));
+        }
+
+        [Fact]
+        public void NoVolleyInsideTheInterval()
+        {
+            Config.Instance.Interval = 60000;
+            Mission mission = OpenBattle();
+            mission.Tick(1f / 60f);
+            mission.Tick(1f / 60f);
+            Assert.Equal(3, mission.Missiles.Count());
+        }
+    }
+}
