@@ -37,9 +37,9 @@ namespace TaleWorlds.Core
     {
     }
 
-    public enum MissionMode { StartUp, Battle, Conversation }
+    public enum MissionMode { Battle, Conversation }
 
-    public enum AgentState { None, Active, Killed }
+    public enum AgentState { None, Active }
 
     public enum EquipmentIndex { None = -1, Weapon0, Weapon1, Weapon2, Weapon3 }
 

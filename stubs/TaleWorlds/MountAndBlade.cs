@@ -174,7 +174,7 @@ namespace TaleWorlds.MountAndBlade
     {
         public enum State { NewlyCreated, Initializing, Continuing, Over }
 
-        public enum MissionCombatType { Combat, ArenaCombat, NoCombat }
+        public enum MissionCombatType { Combat, NoCombat }
 
         public class Missile
         {
