@@ -1,11 +1,15 @@
 // Stand-in for the game's launcher: does the game's part only. It loads the modules found beside it, starts a campaign,
-// opens a combat mission and fights about one second of it at 60 ticks a second, then prints the mission's missiles.
+// opens a combat mission and fights about one second of it at 60 ticks a second, then prints the mission's missiles
+// and whether the crosshair shows.
 using System;
+using System.Linq;
 using System.Threading;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.GauntletUI;
+using TaleWorlds.MountAndBlade.View.Screen;
 
 namespace Launcher
 {
@@ -33,13 +37,16 @@ namespace Launcher
                     Console.WriteLine("{0}: {1} ammo left", agent.Name, agent.WieldedWeapon.Ammo);
                 }
             }
+            Console.WriteLine("crosshair for {0}'s {1}: {2}", mission.MainAgent.Name, mission.MainAgent.WieldedWeapon.CurrentUsageItem.Item.StringId,
+                mission.MissionBehaviours.OfType<MissionGauntletCrosshair>().Single().IsVisible ? "shown" : "hidden");
         }
 
         // A combat mission with a scene. The player and a companion (player team) and an enemy aim loaded crossbows,
-        // an enemy archer aims a bow, an enemy crossbowman is still reloading.
+        // an enemy archer aims a bow, an enemy crossbowman is still reloading. The mission screen shows the crosshair.
         public static Mission OpenBattle()
         {
             Mission mission = Mission.Open(Mission.MissionCombatType.Combat, new Scene());
+            mission.AddMissionBehaviour(new MissionGauntletCrosshair { MissionScreen = new MissionScreen() });
             Team playerTeam = new Team { IsPlayerTeam = true }, enemyTeam = new Team();
             WeaponComponentData crossbowA = Item("crossbow_a", ItemObject.ItemTypeEnum.Crossbow, WeaponClass.Crossbow, 70), boltA = Item("bolt_a", ItemObject.ItemTypeEnum.Bolts, WeaponClass.Bolt, 0);
             WeaponComponentData crossbowB = Item("crossbow_b", ItemObject.ItemTypeEnum.Crossbow, WeaponClass.Crossbow, 90), boltB = Item("bolt_b", ItemObject.ItemTypeEnum.Bolts, WeaponClass.Bolt, 0);

@@ -276,7 +276,16 @@ namespace TaleWorlds.MountAndBlade.GauntletUI
 {
     public class MissionGauntletCrosshair : TaleWorlds.MountAndBlade.View.Missions.MissionView
     {
-        // The game's own rule, which the mod's patch replaces.
+        public bool IsVisible;
+
+        // Each tick the screen asks whether the crosshair shows.
+        public override void OnMissionTick(float dt)
+        {
+            IsVisible = GetShouldCrosshairBeVisible();
+        }
+
+        // The game's own rule, which the mod's patch replaces. Not inlined, so that Harmony can patch its calls.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool GetShouldCrosshairBeVisible() => BannerlordConfig.DisplayTargetingReticule && Mission.MainAgent != null && !Mission.MainAgent.WieldedWeapon.IsEmpty && Mission.MainAgent.WieldedWeapon.CurrentUsageItem.IsRangedWeapon;
     }
 }

@@ -4,8 +4,10 @@ using System.Linq;
 using AutoCrossbowCore;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;
+using TaleWorlds.Engine.Screens;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.GauntletUI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +42,8 @@ namespace AutoCrossbow.Tests
             Config.Instance.ConsumeAmmo = _consumeAmmo;
             Config.Instance.SpecialCrossbow = _specialCrossbow;
             Config.Instance.Interval = _interval;
+            BannerlordConfig.DisplayTargetingReticule = true;
+            ScreenManager.MouseVisible = false;
         }
 
         // The game's part: a new campaign, then the launcher's battle, to which the mod adds its logic.
@@ -47,6 +51,21 @@ namespace AutoCrossbow.Tests
         {
             Module.StartCampaign();
             return Launcher.Program.OpenBattle();
+        }
+
+        // One tick of the battle, then whether its screen shows the crosshair.
+        private static bool CrosshairShows(Mission mission)
+        {
+            mission.Tick(1f / 60f);
+            return mission.MissionBehaviours.OfType<MissionGauntletCrosshair>().Single().IsVisible;
+        }
+
+        private static void Load(Agent agent, short ammo, short reloadPhase)
+        {
+            MissionWeapon weapon = agent.WieldedWeapon;
+            weapon.Ammo = ammo;
+            weapon.ReloadPhase = reloadPhase;
+            agent.Equipment[agent.WieldedItemIndex] = weapon;
         }
 
         private static string Shooters(Mission mission) => string.Join(",", mission.Missiles.Select(missile => missile.ShooterAgent.Name));
@@ -113,6 +132,34 @@ namespace AutoCrossbow.Tests
             mission.Tick(1f / 60f);
             mission.Tick(1f / 60f);
             Assert.Equal(3, mission.Missiles.Count());
+        }
+
+        [Fact]
+        public void CrosshairShowsForACrossbowOnlyWhileLoadedOrWithAmmo()
+        {
+            Mission mission = OpenBattle();
+            Assert.True(CrosshairShows(mission));
+            Load(mission.MainAgent, 0, 0);
+            Assert.False(CrosshairShows(mission));
+            Load(mission.MainAgent, 0, 2);
+            Assert.True(CrosshairShows(mission));
+            mission.MainAgent = mission.AllAgents.Single(agent => agent.Name == "Enemy archer");
+            Load(mission.MainAgent, 0, 0);
+            Assert.True(CrosshairShows(mission));
+        }
+
+        [Fact]
+        public void CrosshairHidesInAConversationWithTheMouseOrWithoutTheReticule()
+        {
+            Mission mission = OpenBattle();
+            mission.Mode = MissionMode.Conversation;
+            Assert.False(CrosshairShows(mission));
+            mission.Mode = MissionMode.Battle;
+            ScreenManager.MouseVisible = true;
+            Assert.False(CrosshairShows(mission));
+            ScreenManager.MouseVisible = false;
+            BannerlordConfig.DisplayTargetingReticule = false;
+            Assert.False(CrosshairShows(mission));
         }
     }
 }
