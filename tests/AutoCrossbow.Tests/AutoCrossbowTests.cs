@@ -110,7 +110,7 @@ namespace AutoCrossbow.Tests
         }
 
         [Fact]
-        public void ConsumeAmmoCountsDownAndStopsAtOne()
+        public void ConsumeAmmoCountsDownAndStopsAtNone()
         {
             Config.Instance.ConsumeAmmo = true;
             Config.Instance.Interval = 0;
@@ -120,8 +120,8 @@ namespace AutoCrossbow.Tests
             {
                 mission.Tick(1f / 60f);
             }
-            Assert.Equal(1, enemy.WieldedWeapon.Ammo);
-            Assert.Equal(4, mission.Missiles.Count(missile => missile.ShooterAgent == enemy));
+            Assert.Equal(0, enemy.WieldedWeapon.Ammo);
+            Assert.Equal(5, mission.Missiles.Count(missile => missile.ShooterAgent == enemy));
         }
 
         [Fact]

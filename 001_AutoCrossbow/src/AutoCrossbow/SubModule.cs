@@ -212,7 +212,7 @@ namespace AutoCrossbowCore
                 return false;
             }
             var missileUsingWeapon = agent.Equipment[missileIndex];
-            if (missileUsingWeapon.CurrentUsageItem.Item.ItemType != ItemTypeEnum.Crossbow || (Config.Instance.ConsumeAmmo && missileUsingWeapon.Ammo <= 1))
+            if (missileUsingWeapon.CurrentUsageItem.Item.ItemType != ItemTypeEnum.Crossbow || (Config.Instance.ConsumeAmmo && missileUsingWeapon.Ammo <= 0))
             {
                 return false;
             }
