@@ -163,15 +163,15 @@ namespace AutoCrossbowCore.Patch
                 ammo.Amount = 1;
                 var weaponData = ammo.GetWeaponData(true);
                 var stats = ammo.GetWeaponStatsData();
-                var velocity2 = velocity;
-                var speed = velocity2.Normalize();
+                var direction = velocity;
+                var speed = direction.Normalize();
                 bool isOffline = GameNetwork.IsClient && forcedMissileIndex == -1;
                 float missileSpeed = shooterAgent.Equipment[shooterAgent.GetWieldedItemIndex(Agent.HandIndex.MainHand)].CurrentUsageItem.MissileSpeed;
 
                 int lastAddedMissileIndex;
                 Type ThisType = __instance.GetType();
                 MethodInfo theMethod = ThisType.GetMethod("AddMissileAux", BindingFlags.NonPublic | BindingFlags.Instance);
-                object[] InvokeParams = new object[] { forcedMissileIndex, isOffline, shooterAgent, weaponData, stats, missileBaseDamage, position, velocity2, orientation, missileSpeed,
+                object[] InvokeParams = new object[] { forcedMissileIndex, isOffline, shooterAgent, weaponData, stats, missileBaseDamage, position, direction, orientation, missileSpeed,
                         speed, hasRigidBody, null, isPrimaryWeaponShot, missileEntity };
                 lastAddedMissileIndex = (int)theMethod.Invoke(__instance, InvokeParams);
                 missileEntity = (GameEntity)InvokeParams[14];
@@ -201,7 +201,7 @@ namespace AutoCrossbowCore.Patch
 
 
                     Mat3 latestVel = Mat3.Identity;
-                    latestVel.f = velocity2;
+                    latestVel.f = direction;
                     latestVel.Orthonormalize();
                 }
 
@@ -212,7 +212,7 @@ namespace AutoCrossbowCore.Patch
             }
             catch (Exception err)
             {
-                MessageBox.Show((err.Message + "\n\n" + err.InnerException?.Message));
+                MessageBox.Show(err.Message + "\n\n" + err.InnerException?.Message);
             }
             return false;
 

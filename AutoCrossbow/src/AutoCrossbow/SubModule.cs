@@ -61,9 +61,9 @@ namespace AutoCrossbowCore
             CampaignEvents.OnMissionStartedEvent.AddNonSerializedListener(this, FindBattle);
         }
 
-        public void FindBattle(IMission misson)
+        public void FindBattle(IMission mission)
         {
-            if (((Mission)misson).CombatType == Mission.MissionCombatType.Combat && Mission.Current.Scene != null)
+            if (((Mission)mission).CombatType == Mission.MissionCombatType.Combat && Mission.Current.Scene != null)
             {
                 // 战斗
                 Mission.Current.AddMissionBehaviour(new MyMissionLogic());
@@ -174,18 +174,18 @@ namespace AutoCrossbowCore
             ammoWeapon.Amount = 1;
             var weaponData = ammoWeapon.GetWeaponData(true);
             var stats = ammoWeapon.GetWeaponStatsData();
-            var velocity2 = velocity;
-            var speed = velocity2.Normalize();
+            var direction = velocity;
+            var speed = direction.Normalize();
             float missileSpeed = shooterAgent.Equipment[shooterAgent.GetWieldedItemIndex(Agent.HandIndex.MainHand)].CurrentUsageItem.MissileSpeed;
             if (weapon.CurrentUsageItem.WeaponFlags.HasAnyFlag(WeaponFlags.CanPenetrateShield))
             {
                 missileBaseDamage = weapon.CurrentUsageItem.ThrustDamage;
             }
-            GameEntity ge = null;
-            object[] inputs = new object[] { -1, false, shooterAgent, weaponData, stats, missileBaseDamage, position, velocity2, orientation, missileSpeed, speed, false, null, true, ge };
+            GameEntity missileEntity = null;
+            object[] inputs = new object[] { -1, false, shooterAgent, weaponData, stats, missileBaseDamage, position, direction, orientation, missileSpeed, speed, false, null, true, missileEntity };
             int lastAddedMissileIndex = Utils.InvokeMethod<int>(Mission, "AddMissileAux", inputs);
-            ge = (GameEntity)inputs[14];
-            var missile = new Mission.Missile(Mission, ge);
+            missileEntity = (GameEntity)inputs[14];
+            var missile = new Mission.Missile(Mission, missileEntity);
             missile.ShooterAgent = shooterAgent;
             missile.Weapon = ammoWeapon;
             missile.Index = lastAddedMissileIndex;
@@ -255,16 +255,16 @@ namespace AutoCrossbowCore
             MatrixFrame globalFrame = agent.AgentVisuals.GetGlobalFrame();
             MatrixFrame boneEntitialFrameWithIndex = agent.AgentVisuals.GetSkeleton().GetBoneEntitialFrameWithIndex((byte)agent.Monster.MainHandItemBoneIndex);
             Vec3 position = globalFrame.TransformToParent(boneEntitialFrameWithIndex).origin;
-            Vec3 velocity = agent.LookDirection * (float)missileUsingWeapon.CurrentUsageItem.MissileSpeed;
-            Mat3 identity = Mat3.Identity;
-            identity.f = agent.LookDirection;
-            identity.Orthonormalize();
+            Vec3 velocity = agent.LookDirection * missileUsingWeapon.CurrentUsageItem.MissileSpeed;
+            Mat3 orientation = Mat3.Identity;
+            orientation.f = agent.LookDirection;
+            orientation.Orthonormalize();
 
-            AddMissile(agent, missileUsingWeapon, missileWeapon, position, velocity, identity);
+            AddMissile(agent, missileUsingWeapon, missileWeapon, position, velocity, orientation);
 
             foreach (MissionBehaviour missionBehaviour in Mission.MissionBehaviours)
             {
-                missionBehaviour.OnAgentShootMissile(agent, missileIndex, position, velocity, identity, true, -1);
+                missionBehaviour.OnAgentShootMissile(agent, missileIndex, position, velocity, orientation, true, -1);
             }
 
 
