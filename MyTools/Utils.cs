@@ -8,7 +8,8 @@ using TaleWorlds.Library;
 namespace MyTools
 {
     public class Utils
-    {        public static string ModuleName = "";
+    {
+        public static string ModuleName = "";
         public static string ProtCode = "";
         public static string HarmonyId = "mod.bannerlord.peanut";
         public static double GetTimeStamp()
